@@ -50,6 +50,30 @@ namespace SVS
         public string Email { get; set; }
     }
 
+    public class PhysicalDeliveryAddress
+    {
+        public string ShippingMethodId { get; set; }
+        public string CarrierId { get; set; }
+        public string Name { get; set; }
+        public string AddressLine1 { get; set; }
+        public string AddressLine2 { get; set; }
+        public string AddressLine3 { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string Zip { get; set; }
+        public string Country { get; set; }
+        public string ShipmentId { get; set; }
+    }
+
+    public class Personalization
+    {
+        public string To { get; set; }
+        public string FromName { get; set; }
+        public string FromEmail { get; set; }
+        public string Message { get; set; }
+        public string DeliveryDate { get; set; }
+    }
+
     public class ClaimData
     {
         public string Id { get; set; }
