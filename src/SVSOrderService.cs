@@ -1575,9 +1575,9 @@ namespace SVS
                     lstrSerializedData = stringWriter.ToString();
                     // Drops the leading XML declaration. StringWriter is UTF-16, so the
                     // declaration is '<?xml version="1.0" encoding="utf-16"?>' (39 characters)
-                    // plus a CR LF line break, which is 41. Output shorter than 41 characters
-                    // would throw.
-                    lstrSerializedData = lstrSerializedData.Substring(41);
+                    // plus the writer's line break, CR LF on Windows and LF elsewhere. Output
+                    // shorter than that would throw.
+                    lstrSerializedData = lstrSerializedData.Substring(39 + stringWriter.NewLine.Length);
                 }
             }
             catch
