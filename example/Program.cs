@@ -7,7 +7,6 @@ using MarsFramework.Interfaces;
 using Newtonsoft.Json;
 using Obvifen.MMS.Entities.Order;
 using Obvifen.MMS.Entities.Performance;
-using SVS;
 
 namespace SVS.Example
 {

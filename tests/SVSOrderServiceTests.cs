@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Obvifen.MMS.Entities.Core;
 using Obvifen.MMS.Entities.Order;
 using Obvifen.MMS.Entities.Performance;
-using SVS;
 using SVS.VendorApi;
 using Xunit;
 
