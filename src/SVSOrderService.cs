@@ -768,86 +768,88 @@ namespace SVS
                     return serviceStatus;
                 }
 
-                // Only the first inventory item is validated here, though BuildCreateOrderRequest
-                // still builds a line for every item.
-                var detail = submitOrdersSearchOptions.orderEntryRequests[0].inventoryOrderItems[0];
-                var customizations = detail.itemCustomizations;
-                if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MODELNUMBER"))?.parameterValue))
+                // Every inventory item is validated, because BuildCreateOrderRequest builds and
+                // parses a line for each one.
+                foreach (var detail in submitOrdersSearchOptions.orderEntryRequests[0].inventoryOrderItems)
                 {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
-                        {
-                            {"RequiredFieldName", "ModelNumber"},
-                        }, true);
-                    return serviceStatus;
-                }
-                var marketPrice = customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MARKETPRICE"))?.parameterValue;
-                if (string.IsNullOrEmpty(marketPrice))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
-                        {
-                            {"RequiredFieldName", "MarketPrice"},
-                        }, true);
-                    return serviceStatus;
-                }
-                if (!decimal.TryParse(marketPrice, out decimal decimalVal))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.INVALID_DECIMAL, new Dictionary<string, string>
-                        {
-                            {"RequiredFieldName", "MarketPrice"},
-                        }, true);
-                    return serviceStatus;
-                }
-
-                // No PO number fallback for digital orders; the transaction id itself becomes the
-                // vendor PONumber.
-                if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MARITZTRANSACTIONID"))?.parameterValue))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
-                        {
-                            {"RequiredFieldName", "ObvifenTransactionId"},
-                        }, true);
-                    return serviceStatus;
-                }
-
-                var emailRecipient = customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("EMAILRCPNT"))?.parameterValue;
-                if (string.IsNullOrEmpty(emailRecipient))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                    var customizations = detail.itemCustomizations;
+                    if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MODELNUMBER"))?.parameterValue))
                     {
-                        {"RequiredFieldName", "EmailRCPNT"},
-                    }, true);
-                    return serviceStatus;
-                }
-
-                // The e-mail must be non-empty (checked above) before this call, because
-                // IsValidEmail trims it first.
-                if (!IsValidEmail(emailRecipient))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.INVALID_EMAIL, new Dictionary<string, string>
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                            {
+                                {"RequiredFieldName", "ModelNumber"},
+                            }, true);
+                        return serviceStatus;
+                    }
+                    var marketPrice = customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MARKETPRICE"))?.parameterValue;
+                    if (string.IsNullOrEmpty(marketPrice))
                     {
-                        {"RequiredFieldName", "EmailRCPNT"},
-                    }, true);
-                    return serviceStatus;
-                }
-
-                if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("SHIPTONAME"))?.parameterValue))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                            {
+                                {"RequiredFieldName", "MarketPrice"},
+                            }, true);
+                        return serviceStatus;
+                    }
+                    if (!decimal.TryParse(marketPrice, out decimal decimalVal))
                     {
-                        {"RequiredFieldName", "ShipToName"},
-                    }, true);
-                    return serviceStatus;
-                }
+                        serviceStatus = PopulateStatus(ErrorFields.INVALID_DECIMAL, new Dictionary<string, string>
+                            {
+                                {"RequiredFieldName", "MarketPrice"},
+                            }, true);
+                        return serviceStatus;
+                    }
 
-                // BRANDINGID is required only for digital delivery; it is sent as the line item's
-                // BrandingId.
-                if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("BRANDINGID"))?.parameterValue))
-                {
-                    serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                    // No PO number fallback for digital orders; the transaction id itself becomes the
+                    // vendor PONumber.
+                    if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("MARITZTRANSACTIONID"))?.parameterValue))
                     {
-                        {"RequiredFieldName", "BRANDINGID"},
-                    }, true);
-                    return serviceStatus;
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                            {
+                                {"RequiredFieldName", "ObvifenTransactionId"},
+                            }, true);
+                        return serviceStatus;
+                    }
+
+                    var emailRecipient = customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("EMAILRCPNT"))?.parameterValue;
+                    if (string.IsNullOrEmpty(emailRecipient))
+                    {
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                        {
+                            {"RequiredFieldName", "EmailRCPNT"},
+                        }, true);
+                        return serviceStatus;
+                    }
+
+                    // The e-mail must be non-empty (checked above) before this call, because
+                    // IsValidEmail trims it first.
+                    if (!IsValidEmail(emailRecipient))
+                    {
+                        serviceStatus = PopulateStatus(ErrorFields.INVALID_EMAIL, new Dictionary<string, string>
+                        {
+                            {"RequiredFieldName", "EmailRCPNT"},
+                        }, true);
+                        return serviceStatus;
+                    }
+
+                    if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("SHIPTONAME"))?.parameterValue))
+                    {
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                        {
+                            {"RequiredFieldName", "ShipToName"},
+                        }, true);
+                        return serviceStatus;
+                    }
+
+                    // BRANDINGID is required only for digital delivery; it is sent as the line item's
+                    // BrandingId.
+                    if (string.IsNullOrEmpty(customizations.FirstOrDefault(p => p.parameterName.ToUpper().Equals("BRANDINGID"))?.parameterValue))
+                    {
+                        serviceStatus = PopulateStatus(ErrorFields.MISSING_REQUIRED_FIELD, new Dictionary<string, string>
+                        {
+                            {"RequiredFieldName", "BRANDINGID"},
+                        }, true);
+                        return serviceStatus;
+                    }
                 }
 
                 serviceStatus = PopulateStatus(ErrorFields.SUCCESS, null, true);
