@@ -1219,7 +1219,7 @@ namespace SVS
                         {"RequiredFieldName", "ObvifenTransactionId" }
                         },
                 true) : PopulateStatus(response.StatusCode == 
-                    (HttpStatusCode)422 ? ErrorFields.PAYMENT_FUNDS_ERROR : ErrorFields.DATA_VALIDATION_ERROR, 
+                    HttpStatusCode.UnprocessableEntity ? ErrorFields.PAYMENT_FUNDS_ERROR : ErrorFields.DATA_VALIDATION_ERROR, 
                         
                         new Dictionary<string, string>() { }, 
                         populateDetailedMessage:false);
