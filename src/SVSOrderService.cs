@@ -1328,7 +1328,7 @@ namespace SVS
                         serviceStatus.DetailedMessage.Add(message);
 
                     }
-                    serviceStatus.StatusMessage = splitErrors[2].ToString();
+                    serviceStatus.StatusMessage = splitErrors[2];
                 }
             }
             catch
@@ -1479,7 +1479,7 @@ namespace SVS
                     XmlReader lobjXMLReader = XmlReader.Create(lobjStringReader);
 
                     if (ConfigurationManager.AppSettings["SensitiveInfo"] != null)
-                        lstrSensitiveInfoListToBeMasked = ConfigurationManager.AppSettings["SensitiveInfo"].ToString();
+                        lstrSensitiveInfoListToBeMasked = ConfigurationManager.AppSettings["SensitiveInfo"];
 
                     if (!String.IsNullOrWhiteSpace(lstrSensitiveInfoListToBeMasked) && lobjXMLReader != null)
                     {
@@ -1499,10 +1499,10 @@ namespace SVS
 
                                 if (larrSensitiveInfoListToBeMaskedSplit != null && larrSensitiveInfoListToBeMaskedSplit.Length > 3)
                                 {
-                                    lstrNamespaceName = larrSensitiveInfoListToBeMaskedSplit[0].ToString();
-                                    lstrNodeToBeMasked = larrSensitiveInfoListToBeMaskedSplit[1].ToString();
-                                    string lstrDepth = larrSensitiveInfoListToBeMaskedSplit[2].ToString();
-                                    lstrActionToBeTaken = larrSensitiveInfoListToBeMaskedSplit[3].ToString();
+                                    lstrNamespaceName = larrSensitiveInfoListToBeMaskedSplit[0];
+                                    lstrNodeToBeMasked = larrSensitiveInfoListToBeMaskedSplit[1];
+                                    string lstrDepth = larrSensitiveInfoListToBeMaskedSplit[2];
+                                    lstrActionToBeTaken = larrSensitiveInfoListToBeMaskedSplit[3];
                                     if (int.TryParse(lstrDepth, out unitDepth))
                                     {
                                         lobjNamespaceManager.AddNamespace("a", lstrNamespaceName);
