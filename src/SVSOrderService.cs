@@ -229,7 +229,7 @@ namespace SVS
             try
             {
                 iEvent = data.iEvent;
-                submitOrdersSearchResult = SubmitOrders(data.MethodData as Obvifen.MMS.Entities.Order.SubmitOrdersSearchOptions, data.appData, iEvent); ;
+                submitOrdersSearchResult = SubmitOrders(data.MethodData as Obvifen.MMS.Entities.Order.SubmitOrdersSearchOptions, data.appData, iEvent);
             }
             catch (Exception e)
             {
@@ -1047,7 +1047,7 @@ namespace SVS
                 svsResponse = InvokeCreateOrders(svsRequest, marsEvent, out serviceCallStatus);
                 // The status is always copied to the result below, so failures and duplicates
                 // return a status with no orderEntryResponses.
-                if (serviceCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS) && svsResponse != null && svsResponse != null)
+                if (serviceCallStatus.StatusCode == GetStatusCodeFromErrorMessage(ErrorFields.SUCCESS) && svsResponse != null)
                 {
                     // A successful call with no line items returns only the status, with no vendor
                     // ids.
@@ -1227,7 +1227,7 @@ namespace SVS
                     {
                         foreach (var errors in serviceResponse.Errors)
                         {
-                            StringBuilder errorResult = new StringBuilder(); ;
+                            StringBuilder errorResult = new StringBuilder();
                             // A property's messages are joined with no separator. For example,
                             // errors "Required" and "TooLong" on "Zip" give "Zip:
                             // RequiredTooLong".
