@@ -1021,9 +1021,8 @@ namespace SVS
                 {
                     Type = appData.GetAttributeValueByCd("AltProgramIdentifier").ToUpper() == "SVS" ? "PhysicalShipment" : "DigitalDelivery",
                     PONumber = appData.GetAttributeValueByCd("AltProgramIdentifier").ToUpper() == "SVS" ? poNumber : obvifenTransactionId,
-                    LineItems = new List<LineItems>()
+                    LineItems = lineItemList
                 };
-                svsRequest.LineItems = lineItemList;
             }
             catch { throw; }
             return svsRequest;
@@ -1156,7 +1155,6 @@ namespace SVS
             ServiceResponse serviceResponse = null;
             IEvent providerEvent = null;
             serviceCallStatus = new Obvifen.MMS.Entities.Core.ServiceStatus();
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
             try
             {
                 // A child event named "SVS.createOrder" is created so the vendor call is timed and
@@ -1184,7 +1182,7 @@ namespace SVS
                 }
                 else
                 {
-                    serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, dictionary, true);
+                    serviceCallStatus = PopulateStatus(ErrorFields.SUCCESS, new Dictionary<string, string>(), true);
                 }
             }
             catch (System.TimeoutException e)
